@@ -98,6 +98,7 @@ namespace LogowanieAD
                 {
                     Wynik = false;
                     Blad = cex.Message;
+                    BladSzczeg = cex.ExtendedErrorMessage;
                 }
                 catch (Exception ex)
                 {
