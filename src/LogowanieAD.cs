@@ -81,9 +81,9 @@ namespace LogowanieAD
 
                         foreach (String myKey in resultPropColl.PropertyNames)
                         {
-                            foreach (Object myCollection in resultPropColl[myKey])
+                            foreach (Object myValue in resultPropColl[myKey])
                             {
-                                writer.WriteElementString(myKey, myCollection.ToString());
+                                writer.WriteElementString(myKey, myValue.ToString());
                             }
                         }
 
